@@ -101,7 +101,7 @@ namespace plugins
 				// If no poll ever answered, resposta keeps the last raw poll reply.
 				if (situacao.Equals("1") || situacao.Equals("2"))
 				{
-					if (bProcessou) resposta = Rotinas.LoteNaoProcessado();
+					if (bProcessou) resposta = LoteNaoProcessado(situacao);
 				}
 				else
 				{
@@ -1084,8 +1084,8 @@ namespace plugins
 						    // gTribRegular
 						    if (origGIBSCBS.gTribRegular != null)
 						    {
-						        // gTribRegular is never created on the destination, so this
-						        // assignment works only if the generated type creates it.
+						        // gTribRegular is created on the destination before its fields are set.
+						        destGIBSCBS.gTribRegular = new nfse_webiss2_sinc_rtc.TCRTCInfoTributosTribRegular();
 						        destGIBSCBS.gTribRegular.CSTReg = origGIBSCBS.gTribRegular.CSTReg;
 						        destGIBSCBS.gTribRegular.cClassTribReg = origGIBSCBS.gTribRegular.cClassTribReg;
 						    }
