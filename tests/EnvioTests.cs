@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using nfsetipos;
+using plugins;
 using Xunit;
 
 public class EnvioTests
@@ -40,5 +41,66 @@ public class EnvioTests
 		Assert.Equal("3", Ambiente.Texto(resposta, "Situacao"));
 		Assert.Contains("RPS 101.A.1 já informado", Ambiente.Texto(resposta, "Mensagem"));
 		Assert.Empty(Ambiente.Elementos(resposta, "CompNfse"));
+	}
+}
+
+public class RegrasEnvioTests
+{
+	// The declaration of each RPS as the city echoed it back, by RPS number.
+	private static XElement Declaracao(XElement resposta, string numeroRps)
+	{
+		foreach (XElement declaracao in Ambiente.Elementos(resposta, "InfDeclaracaoPrestacaoServico"))
+			if (Ambiente.Texto(declaracao, "Numero") == numeroRps) return declaracao;
+		throw new Exception("RPS " + numeroRps + " ausente da resposta");
+	}
+
+	[Fact]
+	public void IssSoVaiParaOptanteComIssRetidoOuIncidenciaEmOutroMunicipio()
+	{
+		BeltaroEnviarLoteRpsEnvio lote = Ambiente.Lote("701", "702", "703");
+		Ambiente.Rps(lote, 1).OptanteSimplesNacional = 1;
+		Ambiente.Rps(lote, 1).Servico.IssRetido = 1;
+		Ambiente.Rps(lote, 2).Servico.ExigibilidadeISS = 3;
+		Ambiente.Rps(lote, 2).Servico.MunicipioIncidencia = 3304557;
+
+		XElement resposta = Ambiente.Envia(lote);
+
+		Assert.Empty(Ambiente.Elementos(Declaracao(resposta, "701"), "Aliquota"));
+		Assert.Empty(Ambiente.Elementos(Declaracao(resposta, "701"), "ValorIss"));
+		Assert.Equal("2", Ambiente.Texto(Declaracao(resposta, "702"), "Aliquota"));
+		Assert.Equal("1", Ambiente.Texto(Declaracao(resposta, "702"), "ResponsavelRetencao"));
+		Assert.Equal("2", Ambiente.Texto(Declaracao(resposta, "703"), "Aliquota"));
+		Assert.Equal("20", Ambiente.Texto(Declaracao(resposta, "703"), "ValorIss"));
+	}
+
+	[Fact]
+	public void PisECofinsSoVaoComTpRetPisCofins1Ou3ETomadorComCnpj()
+	{
+		BeltaroEnviarLoteRpsEnvio lote = Ambiente.Lote("801", "802", "803");
+		Ambiente.Rps(lote, 1).Servico.tpRetPisCofins = "0";
+		Ambiente.Rps(lote, 2).Servico.tpRetPisCofins = "3";
+		Ambiente.Rps(lote, 2).Tomador.IdentificacaoTomador.CpfCnpj = Ambiente.CpfCnpj("12345678909");
+
+		XElement resposta = Ambiente.Envia(lote);
+
+		Assert.Equal("6.50", Ambiente.Texto(Declaracao(resposta, "801"), "ValorPis"));
+		Assert.Equal("30.00", Ambiente.Texto(Declaracao(resposta, "801"), "ValorCofins"));
+		foreach (string rps in new[] { "802", "803" })
+		{
+			Assert.Empty(Ambiente.Elementos(Declaracao(resposta, rps), "ValorPis"));
+			Assert.Empty(Ambiente.Elementos(Declaracao(resposta, rps), "ValorCofins"));
+		}
+	}
+
+	[Fact]
+	public void TpRetPisCofinsVazioDaE99SemChamarACidade()
+	{
+		BeltaroEnviarLoteRpsEnvio lote = Ambiente.Lote("901");
+		Ambiente.Rps(lote, 0).Servico.tpRetPisCofins = "";
+		string resposta = "";
+
+		Ambiente.Plugin().BeltaroEnviarLoteRpsSincrono(lote, "http://127.0.0.1:" + Ambiente.PortaLivre() + "/ws/nfse.asmx", Ambiente.Certificado, 1, 0, ref resposta);
+
+		Assert.Equal(plugin_webiss2_sinc_rtc.RetornoErrotpRetPisCofins().Replace("EnviarLoteRpsResposta", "ConsultarLoteRpsResposta"), resposta);
 	}
 }
