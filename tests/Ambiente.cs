@@ -89,6 +89,17 @@ public static class Ambiente
 		};
 	}
 
+	public static BeltaroConsultarNfseRpsEnvio ConsultaRps(string numero)
+	{
+		return new BeltaroConsultarNfseRpsEnvio { ConsultarNfseRpsEnvio = new ConsultarNfseRpsEnvio { Prestador = Prestador(Cnpj), IdentificacaoRps = new tcIdentificacaoRps { Numero = numero, Serie = "A", Tipo = 1 } } };
+	}
+
+	public static CancelarNfseEnvio Cancelamento(string numero)
+	{
+		return new CancelarNfseEnvio { Pedido = new tcPedidoCancelamento { InfPedidoCancelamento = new tcInfPedidoCancelamento { Id = "C1", CodigoCancelamento = 2,
+			IdentificacaoNfse = new tcIdentificacaoNfse { Numero = numero, CpfCnpj = CpfCnpj(Cnpj), InscricaoMunicipal = "12345", CodigoMunicipio = 3550308 } } } };
+	}
+
 	public static tcInfDeclaracaoPrestacaoServico Rps(BeltaroEnviarLoteRpsEnvio lote, int i)
 	{
 		return lote.EnviarLoteRpsEnvio.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico;

@@ -11,11 +11,6 @@ public class ConsultaCancelamentoTests
 {
 	private readonly IPluginSolucao plugin = Ambiente.Plugin();
 
-	public static BeltaroConsultarNfseRpsEnvio ConsultaRps(string numero)
-	{
-		return new BeltaroConsultarNfseRpsEnvio { ConsultarNfseRpsEnvio = new ConsultarNfseRpsEnvio { Prestador = Ambiente.Prestador(Ambiente.Cnpj), IdentificacaoRps = new tcIdentificacaoRps { Numero = numero, Serie = "A", Tipo = 1 } } };
-	}
-
 	private XElement ConsultaLote(string protocolo)
 	{
 		string resposta = "";
@@ -26,8 +21,7 @@ public class ConsultaCancelamentoTests
 	private XElement Cancela(string numero)
 	{
 		string resposta = "";
-		plugin.BeltaroCancelarNfse(new BeltaroCancelarNfseEnvio { CancelarNfseEnvio = new CancelarNfseEnvio { Pedido = new tcPedidoCancelamento { InfPedidoCancelamento = new tcInfPedidoCancelamento { Id = "C1", CodigoCancelamento = 2,
-			IdentificacaoNfse = new tcIdentificacaoNfse { Numero = numero, CpfCnpj = Ambiente.CpfCnpj(Ambiente.Cnpj), InscricaoMunicipal = "12345", CodigoMunicipio = 3550308 } } } } }, Ambiente.Url, Ambiente.Certificado, ref resposta);
+		plugin.BeltaroCancelarNfse(new BeltaroCancelarNfseEnvio { CancelarNfseEnvio = Ambiente.Cancelamento(numero) }, Ambiente.Url, Ambiente.Certificado, ref resposta);
 		return XElement.Parse(resposta);
 	}
 
@@ -53,7 +47,7 @@ public class ConsultaCancelamentoTests
 		File.Delete(arquivo);
 		string resposta = "";
 
-		plugin.BeltaroConsultarNfseRps(ConsultaRps("401"), Ambiente.Url, Ambiente.Certificado, ref resposta);
+		plugin.BeltaroConsultarNfseRps(Ambiente.ConsultaRps("401"), Ambiente.Url, Ambiente.Certificado, ref resposta);
 
 		XElement xml = XElement.Parse(resposta);
 		Assert.Equal("ConsultarNfseRpsResposta", xml.Name.LocalName);
