@@ -104,3 +104,18 @@ public class RegrasEnvioTests
 		Assert.Equal(plugin_webiss2_sinc_rtc.RetornoErrotpRetPisCofins().Replace("EnviarLoteRpsResposta", "ConsultarLoteRpsResposta"), resposta);
 	}
 }
+
+public class VersaoTests
+{
+	[Fact]
+	public void VersaoEUrlsDoServico()
+	{
+		string versao = "", producao = "", homologacao = "";
+		Ambiente.Plugin().Versao(ref versao);
+		Ambiente.Plugin().RetornaURLs(ref producao, ref homologacao);
+
+		Assert.Equal("4", versao);
+		Assert.Equal("https://homologacao.webiss.com.br/ws/nfse.asmx", homologacao);
+		Assert.EndsWith(".webiss.com.br/ws/nfse.asmx", producao);
+	}
+}
