@@ -164,7 +164,7 @@ namespace webiss
 			XmlElement orgao = El(inf, "OrgaoGerador");
 			El(orgao, "CodigoMunicipio", municipio);
 			int uf = UFs.IndexOf(municipio.Substring(0, 2));
-			El(orgao, "Uf", uf >= 0 && uf % 4 == 0 ? UFs.Substring(uf + 2, 2) : "");
+			El(orgao, "Uf", uf >= 0 ? UFs.Substring(uf + 2, 2) : "");
 			El(inf, "DeclaracaoPrestacaoServico").AppendChild(guarda.ImportNode(declaracao, true));
 			notas.Add(nota);
 			return nota;
