@@ -427,8 +427,9 @@ namespace plugins
 				Log.WriteLine("RESPOSTA\r\n" + respPrefe);
 				// The raw city reply is kept in a field so it can be saved after parsing. Because
 				// the field is per instance, concurrent calls on one instance overwrite each
-				// other.
+				// other. The invoice number is cleared so only this reply's number can cause a save.
 				gsXmlPrefeitura = respPrefe;
+				gsNumeroNota = "";
 				
 				try
 				{
@@ -474,8 +475,7 @@ namespace plugins
 					resposta = "<ConsultarNfseRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><Mensagem>Erro de exceção no plugin_webiss2_sinc_rtc</Mensagem><Correcao>" + ex.Message + "</Correcao></MensagemRetorno></ListaMensagemRetorno></ConsultarNfseRpsResposta>";
 				}
 				
-				// gsNumeroNota is an instance field and is not reset between calls. A number left
-				// over from an earlier call can cause a save here even when this query failed.
+				// gsNumeroNota is set only when this reply held an invoice.
 				if (gsNumeroNota != "")
 				{
 					GravaXmlPrefeitura.GravaXmlPrefeituraConsulta (envio.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item, gsNumeroNota, gsXmlPrefeitura);
@@ -600,6 +600,9 @@ namespace plugins
 				nfseService.ClientCertificates.Add (certificado);
 				respPrefe = nfseService.ConsultarNfsePorFaixa(CABECALHO, strReqPref);
 				gsXmlPrefeitura = respPrefe;
+				// This query sets no invoice number, so a number left by an earlier call must not
+				// cause a save below.
+				gsNumeroNota = "";
 				
 				Log.WriteLine("RESPOSTA\r\n" + respPrefe);
 				
@@ -1183,10 +1186,13 @@ namespace plugins
 					dadosServicoDest.ResponsavelRetencao = 1;
 				}
 
+				// The ISS informed, or the one computed below, is what the final rule sends.
+				decimal valorIssInformado = origValoresDeclaracao.ValorIss;
 				// Optante do Simples no município 5103403 sem ISS informado: calcula o ISS
 				if (declaracaoServico.OptanteSimplesNacional == 1 && envio.ComplementoLote.DadosPrestador.Endereco.CodigoMunicipio == 5103403 && origDecServico.Servico.Valores.ValorIss == 0)
 				{
 					valoresServico.ValorIss = Convert.ToDecimal(((origValoresDeclaracao.ValorServicos - origValoresDeclaracao.ValorDeducoes - origValoresDeclaracao.DescontoIncondicionado - origValoresDeclaracao.DescontoCondicionado) * origValoresDeclaracao.Aliquota / 100).ToString("n2"));
+					valorIssInformado = valoresServico.ValorIss;
 					valoresServico.ValorIssSpecified = true;
 				}
 				else
@@ -1227,9 +1233,10 @@ namespace plugins
 				if ((optanteSimples && issRetido) || incidenciaOutroMunicipio)
 				{
 					valoresServico.Aliquota = origValoresDeclaracao.Aliquota;
-					// Both keep the Specified flag set by the earlier steps, so a withheld value
-					// here may still be left out.
-					valoresServico.ValorIss = Math.Round(origValoresDeclaracao.ValorIss, 2);
+					// The rate keeps the Specified flag set by the earlier steps. The value is sent
+					// even when the withheld step above cleared it.
+					valoresServico.ValorIss = Math.Round(valorIssInformado, 2);
+					valoresServico.ValorIssSpecified = true;
 				}
 				else
 				{
@@ -1262,9 +1269,9 @@ namespace plugins
 				{
 	                string estrangeiro = "N";
 
-	                // Endereco and Uf must be present on the buyer, or this throws. "EX" marks a
-	                // foreign buyer.
-	                if (origDecServico.Tomador.Endereco.Uf.ToUpper().Equals("EX"))
+	                // A buyer without Endereco is not foreign. With Endereco, Uf must be present or
+	                // this throws. "EX" marks a foreign buyer.
+	                if (origDecServico.Tomador.Endereco != null && origDecServico.Tomador.Endereco.Uf.ToUpper().Equals("EX"))
 	                {
 	                    estrangeiro = "S";
 	                    Log.WriteLine("Tomador estrangeiro");
@@ -1814,8 +1821,8 @@ namespace plugins
 				origValoresDeclaracao.AliquotaSpecified = false;
 				origValoresDeclaracao.DescontoIncondicionadoSpecified = false;
 				origValoresDeclaracao.DescontoCondicionadoSpecified = false;
-				// IBSCBS must be present or this log line throws.
-				Log.WriteLine("origDecServico " + declaracaoServico.IBSCBS.cIndOp);
+				// An invoice without the IBSCBS group logs an empty cIndOp.
+				Log.WriteLine("origDecServico " + (declaracaoServico.IBSCBS != null ? declaracaoServico.IBSCBS.cIndOp : ""));
 				origDecServico.IssRetido = destDecServico.IssRetido;
 			}
 			if (destDecServico.IssRetido == 1)
@@ -2092,19 +2099,19 @@ namespace plugins
 		//Finalidade: Quando precisar padronizar o numero da nota somente em cancelamento
 		public static string NumeroNotaPadraoNacionalCancelamento(string psNumero)
 		{			
-			// The current year is the four-digit prefix kept in a 15-character number. Example:
-			// "202600000000123" with year 2026 keeps the last 9 characters of what remains after
-			// removing "2026" and returns "2026000000123", which is 13 characters long.
-			string data = DateTime.Now.Year.ToString();
+			// The invoice's own year is the four-digit prefix kept in a 15-character number.
+			// Example: "202500000000123" keeps the last 9 characters of what follows "2025" and
+			// returns "2025000000123", which is 13 characters long.
+			string data;
 			string numeroNota = psNumero;
 
 			// Only 15-character numbers are rewritten. Null, empty or other lengths are returned
 			// unchanged.
 			if(!string.IsNullOrEmpty(psNumero) && psNumero.Length == 15)
 			{
-				numeroNota = psNumero.Replace(data, "");
-				// If the year also appears inside the digits, Replace removes it there too, so
-				// fewer characters remain and this keeps a different tail.
+				data = psNumero.Substring(0, 4);
+				// Only the prefix is removed, so the year may also appear among the digits.
+				numeroNota = psNumero.Substring(data.Length);
 				numeroNota = numeroNota.Substring(numeroNota.Length - 9);
 				psNumero = data + numeroNota;
 			}

@@ -53,9 +53,15 @@ public class ConsultaCancelamentoTests
 		Assert.Equal("ConsultarNfseRpsResposta", xml.Name.LocalName);
 		Assert.Equal(new[] { numero }, Ambiente.Numeros(xml));
 		Assert.Equal("401", Ambiente.Texto(Ambiente.Elementos(xml, "IdentificacaoRps")[0], "Numero"));
-		XElement cidade = XElement.Load(arquivo);
+		string guardado = File.ReadAllText(arquivo);
+		XElement cidade = XElement.Parse(guardado);
 		Assert.Equal("ConsultarNfseRpsResposta", cidade.Name.LocalName);
 		Assert.Equal(new[] { numero }, Ambiente.Numeros(cidade));
+
+		// A failed query on the same instance leaves the saved reply alone.
+		plugin.BeltaroConsultarNfseRps(Ambiente.ConsultaRps("499"), Ambiente.Url, Ambiente.Certificado, ref resposta);
+		Assert.Contains("ListaMensagemRetorno", resposta);
+		Assert.Equal(guardado, File.ReadAllText(arquivo));
 	}
 
 	[Fact]
@@ -63,6 +69,8 @@ public class ConsultaCancelamentoTests
 	{
 		string[] numeros = Ambiente.Numeros(Ambiente.Envia(Ambiente.Lote("501", "502")));
 		string resposta = "";
+		plugin.BeltaroConsultarNfseRps(Ambiente.ConsultaRps("502"), Ambiente.Url, Ambiente.Certificado, ref resposta);
+		string guardado = File.ReadAllText(Path.Combine("xmlprefeitura", Ambiente.Cnpj + "." + numeros[1] + ".xml"));
 
 		plugin.BeltaroConsultarNfse(new BeltaroConsultarNfseEnvio { ConsultarNfseFaixaEnvio = new ConsultarNfseFaixaEnvio { Prestador = Ambiente.Prestador(Ambiente.Cnpj), Faixa = new ConsultarNfseFaixaEnvioFaixa { NumeroNfseInicial = numeros[0], NumeroNfseFinal = numeros[1] }, Pagina = "1" } }, Ambiente.Url, Ambiente.Certificado, ref resposta);
 
@@ -71,6 +79,8 @@ public class ConsultaCancelamentoTests
 		Assert.Single(Ambiente.Elementos(xml, "ListaNfse"));
 		Assert.Equal(new[] { numeros[0] }, Ambiente.Numeros(xml));
 		Assert.Equal("501", Ambiente.Texto(Ambiente.Elementos(xml, "IdentificacaoRps")[0], "Numero"));
+		// The range reply is not saved under the number the RPS query left on the instance.
+		Assert.Equal(guardado, File.ReadAllText(Path.Combine("xmlprefeitura", Ambiente.Cnpj + "." + numeros[1] + ".xml")));
 	}
 
 	[Fact]
@@ -90,7 +100,9 @@ public class ConsultaCancelamentoTests
 	public void NumeroDe15DigitosFicaComAnoENoveDigitosNoCancelamento()
 	{
 		string ano = DateTime.Now.Year.ToString();
-		Assert.Equal(ano + "000000123", plugin_webiss2_sinc_rtc.NumeroNotaPadraoNacionalCancelamento(ano + "00000000123"));
 		Assert.Equal(ano + "000000123", plugin_webiss2_sinc_rtc.NumeroNotaPadraoNacionalCancelamento(ano + "000000123"));
+		// An invoice of an earlier year keeps its year, and the year among the digits stays.
+		Assert.Equal("2025000000123", plugin_webiss2_sinc_rtc.NumeroNotaPadraoNacionalCancelamento("202500000000123"));
+		Assert.Equal(ano + "000" + ano + "12", plugin_webiss2_sinc_rtc.NumeroNotaPadraoNacionalCancelamento(ano + "00000" + ano + "12"));
 	}
 }

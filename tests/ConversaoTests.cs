@@ -31,6 +31,11 @@ public class ConversaoTests
 		Assert.Equal("1001", nfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero);
 		Assert.Equal(963.50m, nfse.ValoresNfse.ValorLiquidoNfse);
 
+		// An invoice without the IBS/CBS group converts too.
+		cidade.ConsultarNfseRpsResposta semIbsCbs = Le<cidade.ConsultarNfseRpsResposta>(xmlRps);
+		((cidade.tcCompNfse)semIbsCbs.Item).Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.IBSCBS = null;
+		Assert.Equal(numero, ((tcCompNfse)plugin.ConverteConsultarNfseRpsResposta(semIbsCbs).Item).Nfse.InfNfse.Numero);
+
 		StringWriter pedido = new StringWriter();
 		new XmlSerializer(typeof(cidade.CancelarNfseEnvio)).Serialize(pedido, plugin.ConverteCancelarNfseEnvio(Ambiente.Cancelamento(numero)));
 		string xmlCancelamento = new NfseWSService { Url = Ambiente.Url }.CancelarNfse("<cabecalho/>", pedido.ToString());

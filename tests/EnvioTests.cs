@@ -69,8 +69,18 @@ public class RegrasEnvioTests
 		Assert.Empty(Ambiente.Elementos(Declaracao(resposta, "701"), "ValorIss"));
 		Assert.Equal("2", Ambiente.Texto(Declaracao(resposta, "702"), "Aliquota"));
 		Assert.Equal("1", Ambiente.Texto(Declaracao(resposta, "702"), "ResponsavelRetencao"));
+		Assert.Equal("20", Ambiente.Texto(Declaracao(resposta, "702"), "ValorIss"));
 		Assert.Equal("2", Ambiente.Texto(Declaracao(resposta, "703"), "Aliquota"));
 		Assert.Equal("20", Ambiente.Texto(Declaracao(resposta, "703"), "ValorIss"));
+
+		// In 5103403 a Simples Nacional provider's ISS left at zero is computed: 2% of 1000.00.
+		lote = Ambiente.Lote("704");
+		lote.ComplementoLote.DadosPrestador.Endereco.CodigoMunicipio = 5103403;
+		Ambiente.Rps(lote, 0).OptanteSimplesNacional = 1;
+		Ambiente.Rps(lote, 0).Servico.IssRetido = 1;
+		Ambiente.Rps(lote, 0).Servico.Valores.ValorIss = 0m;
+
+		Assert.Equal("20.00", Ambiente.Texto(Declaracao(Ambiente.Envia(lote), "704"), "ValorIss"));
 	}
 
 	[Fact]
@@ -80,6 +90,8 @@ public class RegrasEnvioTests
 		Ambiente.Rps(lote, 1).Servico.tpRetPisCofins = "0";
 		Ambiente.Rps(lote, 2).Servico.tpRetPisCofins = "3";
 		Ambiente.Rps(lote, 2).Tomador.IdentificacaoTomador.CpfCnpj = Ambiente.CpfCnpj("12345678909");
+		// 801's buyer has no address, which the conversion allows.
+		Ambiente.Rps(lote, 0).Tomador.Endereco = null;
 
 		XElement resposta = Ambiente.Envia(lote);
 
