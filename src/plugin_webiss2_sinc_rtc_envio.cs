@@ -17,7 +17,8 @@ namespace plugins
 		/// <summary>
 		/// Sends the lot to the city's synchronous reception. The city answers at once, so the
 		/// reply carries no Protocolo: Situacao 4 with the invoices, or Situacao 3 with the
-		/// city's messages. The city's XML is saved under the first invoice number.
+		/// city's messages. The city's XML is saved under the first invoice number, and only
+		/// when this reply holds one.
 		/// </summary>
 		public void BeltaroEnviarLoteRps(BeltaroEnviarLoteRpsEnvio envio, string url, X509Certificate2 certificado, ref string resposta)
 		{
@@ -30,6 +31,7 @@ namespace plugins
 			string respPrefe = CriaServico(url, certificado).RecepcionarLoteRpsSincrono(CABECALHO, strReqPref);
 			Log.WriteLine("RESPOSTA\r\n" + respPrefe);
 			gsXmlPrefeitura = respPrefe;
+			gsNumeroNota = "";
 
 			try
 			{

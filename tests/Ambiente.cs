@@ -105,10 +105,10 @@ public static class Ambiente
 		return lote.EnviarLoteRpsEnvio.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico;
 	}
 
-	public static XElement Envia(BeltaroEnviarLoteRpsEnvio lote)
+	public static XElement Envia(BeltaroEnviarLoteRpsEnvio lote, IPluginSolucao plugin = null)
 	{
 		string resposta = "";
-		Plugin().BeltaroEnviarLoteRpsSincrono(lote, Url, Certificado, 1, 0, ref resposta);
+		(plugin ?? Plugin()).BeltaroEnviarLoteRpsSincrono(lote, Url, Certificado, 1, 0, ref resposta);
 		return XElement.Parse(resposta);
 	}
 

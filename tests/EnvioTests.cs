@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using nfsecomum;
 using nfsetipos;
 using plugins;
 using Xunit;
@@ -25,7 +27,8 @@ public class EnvioTests
 			}
 		};
 
-		XElement resposta = Ambiente.Envia(lote);
+		IPluginSolucao plugin = Ambiente.Plugin();
+		XElement resposta = Ambiente.Envia(lote, plugin);
 
 		Assert.Equal("ConsultarLoteRpsResposta", resposta.Name.LocalName);
 		Assert.Equal("4", Ambiente.Texto(resposta, "Situacao"));
@@ -36,11 +39,16 @@ public class EnvioTests
 		Assert.Equal(new[] { "101", "102" }, Ambiente.Elementos(resposta, "IdentificacaoRps").Select(e => Ambiente.Texto(e, "Numero")));
 		Assert.Equal("200001", Ambiente.Texto(resposta, "cClassTribReg"));
 
-		resposta = Ambiente.Envia(lote);
+		string arquivo = Path.Combine("xmlprefeitura", Ambiente.Cnpj + "." + numeros[0] + ".xml");
+		Assert.Equal(numeros, Ambiente.Numeros(XElement.Load(arquivo)));
+
+		resposta = Ambiente.Envia(lote, plugin);
 
 		Assert.Equal("3", Ambiente.Texto(resposta, "Situacao"));
 		Assert.Contains("RPS 101.A.1 já informado", Ambiente.Texto(resposta, "Mensagem"));
 		Assert.Empty(Ambiente.Elementos(resposta, "CompNfse"));
+		// The refused resend on the same instance leaves the saved invoices alone.
+		Assert.Equal(numeros, Ambiente.Numeros(XElement.Load(arquivo)));
 	}
 }
 
