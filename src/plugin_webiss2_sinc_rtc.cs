@@ -1801,60 +1801,60 @@ namespace plugins
 			declaracaoServico1.Competencia = declaracaoServico.Competencia;
 			declaracaoServico1.Servico = new tcDadosServico();
 			
-			nfse_webiss2_sinc_rtc.tcDadosServico destDecServico = declaracaoServico.Servico;
-			tcDadosServico origDecServico = declaracaoServico1.Servico;
+			nfse_webiss2_sinc_rtc.tcDadosServico origDecServico = declaracaoServico.Servico;
+			tcDadosServico destDecServico = declaracaoServico1.Servico;
 			
-			if (destDecServico.Valores != null)
+			if (origDecServico.Valores != null)
 			{
 				declaracaoServico1.Servico.Valores = new tcValoresDeclaracaoServico();					
-				nfse_webiss2_sinc_rtc.tcValoresDeclaracaoServico valoresServico = destDecServico.Valores;
-				tcValoresDeclaracaoServico origValoresDeclaracao = origDecServico.Valores;
-				origValoresDeclaracao.ValorServicos = valoresServico.ValorServicos;						
-				origValoresDeclaracao.ValorDeducoesSpecified = false;
-				origValoresDeclaracao.ValorPisSpecified = false;
-				origValoresDeclaracao.ValorCofinsSpecified = false;
-				origValoresDeclaracao.ValorInssSpecified = false;
-				origValoresDeclaracao.ValorIrSpecified = false;
-				origValoresDeclaracao.ValorCsllSpecified = false;
-				origValoresDeclaracao.OutrasRetencoesSpecified = false;
-				origValoresDeclaracao.ValorIssSpecified = false;
-				origValoresDeclaracao.AliquotaSpecified = false;
-				origValoresDeclaracao.DescontoIncondicionadoSpecified = false;
-				origValoresDeclaracao.DescontoCondicionadoSpecified = false;
+				nfse_webiss2_sinc_rtc.tcValoresDeclaracaoServico origValoresDeclaracao = origDecServico.Valores;
+				tcValoresDeclaracaoServico valoresServico = destDecServico.Valores;
+				valoresServico.ValorServicos = origValoresDeclaracao.ValorServicos;						
+				valoresServico.ValorDeducoesSpecified = false;
+				valoresServico.ValorPisSpecified = false;
+				valoresServico.ValorCofinsSpecified = false;
+				valoresServico.ValorInssSpecified = false;
+				valoresServico.ValorIrSpecified = false;
+				valoresServico.ValorCsllSpecified = false;
+				valoresServico.OutrasRetencoesSpecified = false;
+				valoresServico.ValorIssSpecified = false;
+				valoresServico.AliquotaSpecified = false;
+				valoresServico.DescontoIncondicionadoSpecified = false;
+				valoresServico.DescontoCondicionadoSpecified = false;
 				// An invoice without the IBSCBS group logs an empty cIndOp.
 				Log.WriteLine("origDecServico " + (declaracaoServico.IBSCBS != null ? declaracaoServico.IBSCBS.cIndOp : ""));
-				origDecServico.IssRetido = destDecServico.IssRetido;
+				destDecServico.IssRetido = origDecServico.IssRetido;
 			}
-			if (destDecServico.IssRetido == 1)
+			if (origDecServico.IssRetido == 1)
 			{
-				origDecServico.ResponsavelRetencaoSpecified = true;
-				origDecServico.ResponsavelRetencao = 1;
+				destDecServico.ResponsavelRetencaoSpecified = true;
+				destDecServico.ResponsavelRetencao = 1;
 			}
-			origDecServico.ItemListaServico = destDecServico.ItemListaServico;
-			origDecServico.CodigoCnaeSpecified = destDecServico.CodigoCnaeSpecified;
-			origDecServico.CodigoCnae = destDecServico.CodigoCnae;
-			origDecServico.CodigoTributacaoMunicipio = destDecServico.CodigoTributacaoMunicipio;
+			destDecServico.ItemListaServico = origDecServico.ItemListaServico;
+			destDecServico.CodigoCnaeSpecified = origDecServico.CodigoCnaeSpecified;
+			destDecServico.CodigoCnae = origDecServico.CodigoCnae;
+			destDecServico.CodigoTributacaoMunicipio = origDecServico.CodigoTributacaoMunicipio;
 			
 			// NBS opcional
-			if (!string.IsNullOrEmpty(destDecServico.CodigoNbs))
+			if (!string.IsNullOrEmpty(origDecServico.CodigoNbs))
 			{
-			    origDecServico.CodigoNbs = destDecServico.CodigoNbs;
+			    destDecServico.CodigoNbs = origDecServico.CodigoNbs;
 			}
 			
-			origDecServico.Discriminacao = destDecServico.Discriminacao;
-			origDecServico.CodigoMunicipio = destDecServico.CodigoMunicipio;
+			destDecServico.Discriminacao = origDecServico.Discriminacao;
+			destDecServico.CodigoMunicipio = origDecServico.CodigoMunicipio;
 			// The country is fixed to 1058 for every invoice.
-			origDecServico.CodigoPais = "1058";
-			origDecServico.ExigibilidadeISS = declaracaoServico.Servico.ExigibilidadeISS;
-			origDecServico.MunicipioIncidenciaSpecified = false;
+			destDecServico.CodigoPais = "1058";
+			destDecServico.ExigibilidadeISS = declaracaoServico.Servico.ExigibilidadeISS;
+			destDecServico.MunicipioIncidenciaSpecified = false;
 
-			if (destDecServico.ExigibilidadeISS == 1 || destDecServico.ExigibilidadeISS == 6 || destDecServico.ExigibilidadeISS == 7)
+			if (origDecServico.ExigibilidadeISS == 1 || origDecServico.ExigibilidadeISS == 6 || origDecServico.ExigibilidadeISS == 7)
 			{
-				origDecServico.MunicipioIncidenciaSpecified = true;
-				origDecServico.MunicipioIncidencia = destDecServico.CodigoMunicipio;
+				destDecServico.MunicipioIncidenciaSpecified = true;
+				destDecServico.MunicipioIncidencia = origDecServico.CodigoMunicipio;
 			}
 
-			origDecServico.NumeroProcesso = null;
+			destDecServico.NumeroProcesso = null;
 			
 			if (nfseOrig.PrestadorServico != null)
 			{
