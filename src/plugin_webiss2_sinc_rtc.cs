@@ -1735,8 +1735,7 @@ namespace plugins
 			nfseDest.NfseSubstituida = null;
 			nfseDest.OutrasInformacoes = null;
 
-			nfse_webiss2_sinc_rtc.tcInfDeclaracaoPrestacaoServico declaracaoServico = new nfse_webiss2_sinc_rtc.tcInfDeclaracaoPrestacaoServico();
-			declaracaoServico = nfseOrig.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico;
+			nfse_webiss2_sinc_rtc.tcInfDeclaracaoPrestacaoServico declaracaoServico = nfseOrig.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico;
 			
 			if (declaracaoServico.Servico != null && declaracaoServico.Servico.Valores != null)
 			{
@@ -1772,41 +1771,41 @@ namespace plugins
 			
 			nfseDest.DeclaracaoPrestacaoServico = new tcDeclaracaoPrestacaoServico();
 			nfseDest.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico = new tcInfDeclaracaoPrestacaoServico();
-			tcInfDeclaracaoPrestacaoServico declaracaoServico1 = nfseDest.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico;
+			tcInfDeclaracaoPrestacaoServico declaracaoServicoDest = nfseDest.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico;
 			
-			declaracaoServico1.Rps = new tcInfRps();
+			declaracaoServicoDest.Rps = new tcInfRps();
 			if (declaracaoServico.Rps != null)
 			{
 				if (declaracaoServico.Rps.IdentificacaoRps != null)
 				{
-					declaracaoServico1.Rps.IdentificacaoRps = new tcIdentificacaoRps();
-					declaracaoServico1.Rps.IdentificacaoRps.Numero = declaracaoServico.Rps.IdentificacaoRps.Numero;
-					declaracaoServico1.Rps.IdentificacaoRps.Serie = declaracaoServico.Rps.IdentificacaoRps.Serie;						
-					declaracaoServico1.Rps.IdentificacaoRps.Tipo = declaracaoServico.Rps.IdentificacaoRps.Tipo;
+					declaracaoServicoDest.Rps.IdentificacaoRps = new tcIdentificacaoRps();
+					declaracaoServicoDest.Rps.IdentificacaoRps.Numero = declaracaoServico.Rps.IdentificacaoRps.Numero;
+					declaracaoServicoDest.Rps.IdentificacaoRps.Serie = declaracaoServico.Rps.IdentificacaoRps.Serie;						
+					declaracaoServicoDest.Rps.IdentificacaoRps.Tipo = declaracaoServico.Rps.IdentificacaoRps.Tipo;
 				}
 
 				CultureInfo culture = CultureInfo.InvariantCulture;
 				// Formatting and parsing back as "dd/MM/yyyy" drops the time part of the RPS date.
-				declaracaoServico1.Rps.DataEmissao = DateTime.ParseExact(declaracaoServico.Rps.DataEmissao.ToString("dd/MM/yyyy"), "dd/MM/yyyy", culture);
-				declaracaoServico1.Rps.Status = 1;
-				declaracaoServico1.Rps.RpsSubstituido = null;
+				declaracaoServicoDest.Rps.DataEmissao = DateTime.ParseExact(declaracaoServico.Rps.DataEmissao.ToString("dd/MM/yyyy"), "dd/MM/yyyy", culture);
+				declaracaoServicoDest.Rps.Status = 1;
+				declaracaoServicoDest.Rps.RpsSubstituido = null;
 			}
 			else
 			{
-				declaracaoServico1.Rps.IdentificacaoRps = new tcIdentificacaoRps();
-				declaracaoServico1.Rps.IdentificacaoRps.Numero = "0";
-				declaracaoServico1.Rps.IdentificacaoRps.Serie = "0";						
-				declaracaoServico1.Rps.IdentificacaoRps.Tipo = 1;
+				declaracaoServicoDest.Rps.IdentificacaoRps = new tcIdentificacaoRps();
+				declaracaoServicoDest.Rps.IdentificacaoRps.Numero = "0";
+				declaracaoServicoDest.Rps.IdentificacaoRps.Serie = "0";						
+				declaracaoServicoDest.Rps.IdentificacaoRps.Tipo = 1;
 			}
-			declaracaoServico1.Competencia = declaracaoServico.Competencia;
-			declaracaoServico1.Servico = new tcDadosServico();
+			declaracaoServicoDest.Competencia = declaracaoServico.Competencia;
+			declaracaoServicoDest.Servico = new tcDadosServico();
 			
 			nfse_webiss2_sinc_rtc.tcDadosServico origDecServico = declaracaoServico.Servico;
-			tcDadosServico destDecServico = declaracaoServico1.Servico;
+			tcDadosServico destDecServico = declaracaoServicoDest.Servico;
 			
 			if (origDecServico.Valores != null)
 			{
-				declaracaoServico1.Servico.Valores = new tcValoresDeclaracaoServico();					
+				declaracaoServicoDest.Servico.Valores = new tcValoresDeclaracaoServico();					
 				nfse_webiss2_sinc_rtc.tcValoresDeclaracaoServico origValoresDeclaracao = origDecServico.Valores;
 				tcValoresDeclaracaoServico valoresServico = destDecServico.Valores;
 				valoresServico.ValorServicos = origValoresDeclaracao.ValorServicos;						
@@ -1858,59 +1857,59 @@ namespace plugins
 			
 			if (nfseOrig.PrestadorServico != null)
 			{
-				declaracaoServico1.Prestador = new tcIdentificacaoPrestador();
-				declaracaoServico1.Prestador.CpfCnpj = new tcCpfCnpj();
-				declaracaoServico1.Prestador.CpfCnpj.ItemElementName = ItemChoiceType.Cnpj;
-				declaracaoServico1.Prestador.CpfCnpj.Item = nfseOrig.PrestadorServico.IdentificacaoPrestador.CpfCnpj.Item;
-				declaracaoServico1.Prestador.InscricaoMunicipal = nfseOrig.PrestadorServico.IdentificacaoPrestador.InscricaoMunicipal;
+				declaracaoServicoDest.Prestador = new tcIdentificacaoPrestador();
+				declaracaoServicoDest.Prestador.CpfCnpj = new tcCpfCnpj();
+				declaracaoServicoDest.Prestador.CpfCnpj.ItemElementName = ItemChoiceType.Cnpj;
+				declaracaoServicoDest.Prestador.CpfCnpj.Item = nfseOrig.PrestadorServico.IdentificacaoPrestador.CpfCnpj.Item;
+				declaracaoServicoDest.Prestador.InscricaoMunicipal = nfseOrig.PrestadorServico.IdentificacaoPrestador.InscricaoMunicipal;
 			}
 			
 			if (declaracaoServico.Tomador != null)
 			{
-				declaracaoServico1.Tomador = new tcDadosTomador();
-				declaracaoServico1.Tomador.IdentificacaoTomador = new tcIdentificacaoTomador();
-				declaracaoServico1.Tomador.IdentificacaoTomador.CpfCnpj = new tcCpfCnpj();
-				declaracaoServico1.Tomador.IdentificacaoTomador.CpfCnpj.ItemElementName = (declaracaoServico.Tomador.IdentificacaoTomador.CpfCnpj.ItemElementName == nfse_webiss2_sinc_rtc.ItemChoiceType.Cnpj) ? ItemChoiceType.Cnpj : ItemChoiceType.Cpf; 
-				declaracaoServico1.Tomador.IdentificacaoTomador.CpfCnpj.Item = declaracaoServico.Tomador.IdentificacaoTomador.CpfCnpj.Item; 
-				declaracaoServico1.Tomador.IdentificacaoTomador.InscricaoMunicipal = declaracaoServico.Tomador.IdentificacaoTomador.InscricaoMunicipal;
-				declaracaoServico1.Tomador.RazaoSocial = declaracaoServico.Tomador.RazaoSocial;
+				declaracaoServicoDest.Tomador = new tcDadosTomador();
+				declaracaoServicoDest.Tomador.IdentificacaoTomador = new tcIdentificacaoTomador();
+				declaracaoServicoDest.Tomador.IdentificacaoTomador.CpfCnpj = new tcCpfCnpj();
+				declaracaoServicoDest.Tomador.IdentificacaoTomador.CpfCnpj.ItemElementName = (declaracaoServico.Tomador.IdentificacaoTomador.CpfCnpj.ItemElementName == nfse_webiss2_sinc_rtc.ItemChoiceType.Cnpj) ? ItemChoiceType.Cnpj : ItemChoiceType.Cpf; 
+				declaracaoServicoDest.Tomador.IdentificacaoTomador.CpfCnpj.Item = declaracaoServico.Tomador.IdentificacaoTomador.CpfCnpj.Item; 
+				declaracaoServicoDest.Tomador.IdentificacaoTomador.InscricaoMunicipal = declaracaoServico.Tomador.IdentificacaoTomador.InscricaoMunicipal;
+				declaracaoServicoDest.Tomador.RazaoSocial = declaracaoServico.Tomador.RazaoSocial;
 				
 				if (declaracaoServico.Tomador.Endereco != null)
 				{
-					declaracaoServico1.Tomador.Endereco = new tcEndereco();
-					declaracaoServico1.Tomador.Endereco.Endereco = declaracaoServico.Tomador.Endereco.Endereco;
-					declaracaoServico1.Tomador.Endereco.Numero = declaracaoServico.Tomador.Endereco.Numero;
-					declaracaoServico1.Tomador.Endereco.Complemento = declaracaoServico.Tomador.Endereco.Complemento;
-					declaracaoServico1.Tomador.Endereco.Bairro = declaracaoServico.Tomador.Endereco.Bairro;
-					declaracaoServico1.Tomador.Endereco.CodigoMunicipioSpecified = declaracaoServico.Tomador.Endereco.CodigoMunicipioSpecified;
-					declaracaoServico1.Tomador.Endereco.CodigoMunicipio = declaracaoServico.Tomador.Endereco.CodigoMunicipio;
-					declaracaoServico1.Tomador.Endereco.Uf = declaracaoServico.Tomador.Endereco.Uf;
-					declaracaoServico1.Tomador.Endereco.CodigoPaisSpecified = false;
-					declaracaoServico1.Tomador.Endereco.Cep = declaracaoServico.Tomador.Endereco.Cep.ToString();
+					declaracaoServicoDest.Tomador.Endereco = new tcEndereco();
+					declaracaoServicoDest.Tomador.Endereco.Endereco = declaracaoServico.Tomador.Endereco.Endereco;
+					declaracaoServicoDest.Tomador.Endereco.Numero = declaracaoServico.Tomador.Endereco.Numero;
+					declaracaoServicoDest.Tomador.Endereco.Complemento = declaracaoServico.Tomador.Endereco.Complemento;
+					declaracaoServicoDest.Tomador.Endereco.Bairro = declaracaoServico.Tomador.Endereco.Bairro;
+					declaracaoServicoDest.Tomador.Endereco.CodigoMunicipioSpecified = declaracaoServico.Tomador.Endereco.CodigoMunicipioSpecified;
+					declaracaoServicoDest.Tomador.Endereco.CodigoMunicipio = declaracaoServico.Tomador.Endereco.CodigoMunicipio;
+					declaracaoServicoDest.Tomador.Endereco.Uf = declaracaoServico.Tomador.Endereco.Uf;
+					declaracaoServicoDest.Tomador.Endereco.CodigoPaisSpecified = false;
+					declaracaoServicoDest.Tomador.Endereco.Cep = declaracaoServico.Tomador.Endereco.Cep.ToString();
 				}
 				if (declaracaoServico.Tomador.Contato != null)
 				{
-					declaracaoServico1.Tomador.Contato = new tcContato();
-					declaracaoServico1.Tomador.Contato.Email = declaracaoServico.Tomador.Contato.Email;
-					declaracaoServico1.Tomador.Contato.Telefone = declaracaoServico.Tomador.Contato.Telefone;
+					declaracaoServicoDest.Tomador.Contato = new tcContato();
+					declaracaoServicoDest.Tomador.Contato.Email = declaracaoServico.Tomador.Contato.Email;
+					declaracaoServicoDest.Tomador.Contato.Telefone = declaracaoServico.Tomador.Contato.Telefone;
 				}
 			}
 			
 			if (declaracaoServico.Intermediario != null)
 			{
-				declaracaoServico1.Intermediario = new tcDadosIntermediario();
-				declaracaoServico1.Intermediario.IdentificacaoIntermediario = new tcIdentificacaoIntermediario();
-				declaracaoServico1.Intermediario.IdentificacaoIntermediario.CpfCnpj = new tcCpfCnpj();
-				declaracaoServico1.Intermediario.IdentificacaoIntermediario.CpfCnpj.ItemElementName = (declaracaoServico.Intermediario.IdentificacaoIntermediario.CpfCnpj.ItemElementName == nfse_webiss2_sinc_rtc.ItemChoiceType.Cnpj) ? ItemChoiceType.Cnpj : ItemChoiceType.Cpf; 
-				declaracaoServico1.Intermediario.IdentificacaoIntermediario.CpfCnpj.Item = declaracaoServico.Intermediario.IdentificacaoIntermediario.CpfCnpj.Item; 
-				declaracaoServico1.Intermediario.IdentificacaoIntermediario.InscricaoMunicipal = declaracaoServico.Intermediario.IdentificacaoIntermediario.InscricaoMunicipal;
-				declaracaoServico1.Intermediario.RazaoSocial = declaracaoServico.Intermediario.RazaoSocial;
+				declaracaoServicoDest.Intermediario = new tcDadosIntermediario();
+				declaracaoServicoDest.Intermediario.IdentificacaoIntermediario = new tcIdentificacaoIntermediario();
+				declaracaoServicoDest.Intermediario.IdentificacaoIntermediario.CpfCnpj = new tcCpfCnpj();
+				declaracaoServicoDest.Intermediario.IdentificacaoIntermediario.CpfCnpj.ItemElementName = (declaracaoServico.Intermediario.IdentificacaoIntermediario.CpfCnpj.ItemElementName == nfse_webiss2_sinc_rtc.ItemChoiceType.Cnpj) ? ItemChoiceType.Cnpj : ItemChoiceType.Cpf; 
+				declaracaoServicoDest.Intermediario.IdentificacaoIntermediario.CpfCnpj.Item = declaracaoServico.Intermediario.IdentificacaoIntermediario.CpfCnpj.Item; 
+				declaracaoServicoDest.Intermediario.IdentificacaoIntermediario.InscricaoMunicipal = declaracaoServico.Intermediario.IdentificacaoIntermediario.InscricaoMunicipal;
+				declaracaoServicoDest.Intermediario.RazaoSocial = declaracaoServico.Intermediario.RazaoSocial;
 			}
 			
-			declaracaoServico1.ConstrucaoCivil = null;
-			declaracaoServico1.RegimeEspecialTributacaoSpecified = false;
-			declaracaoServico1.OptanteSimplesNacional = declaracaoServico.OptanteSimplesNacional;
-			declaracaoServico1.IncentivoFiscal = declaracaoServico.IncentivoFiscal;
+			declaracaoServicoDest.ConstrucaoCivil = null;
+			declaracaoServicoDest.RegimeEspecialTributacaoSpecified = false;
+			declaracaoServicoDest.OptanteSimplesNacional = declaracaoServico.OptanteSimplesNacional;
+			declaracaoServicoDest.IncentivoFiscal = declaracaoServico.IncentivoFiscal;
 		}
 
 		/// <summary>
