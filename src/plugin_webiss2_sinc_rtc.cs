@@ -313,7 +313,7 @@ namespace plugins
 			XmlNodeList CompNfse;
 			XmlNodeList MensagemRetorno;
 			string retornoErro, descricaoErro;
-			XmlNode nodeCompNfse;
+			XmlNode nodeMensagem;
 			string codRetornoErro;
 			string respPrefe = "";			
 
@@ -451,12 +451,12 @@ namespace plugins
 						{
 							foreach (var objnode in MensagemRetorno)
 							{							
-								nodeCompNfse = (XmlNode)objnode;
+								nodeMensagem = (XmlNode)objnode;
 								// The message children are read by position with null checks, so
 								// short messages produce empty fields instead of throwing.
-								codRetornoErro = nodeCompNfse.ChildNodes.Item(0) != null ? nodeCompNfse.ChildNodes.Item(0).InnerText : "";	
-								retornoErro = nodeCompNfse.ChildNodes.Item(1) != null ? nodeCompNfse.ChildNodes.Item(1).InnerText : "";	
-								descricaoErro = nodeCompNfse.ChildNodes.Item(2) != null ? nodeCompNfse.ChildNodes.Item(2).InnerText : "";							
+								codRetornoErro = nodeMensagem.ChildNodes.Item(0) != null ? nodeMensagem.ChildNodes.Item(0).InnerText : "";	
+								retornoErro = nodeMensagem.ChildNodes.Item(1) != null ? nodeMensagem.ChildNodes.Item(1).InnerText : "";	
+								descricaoErro = nodeMensagem.ChildNodes.Item(2) != null ? nodeMensagem.ChildNodes.Item(2).InnerText : "";							
 								respPrefe += "<MensagemRetorno><Codigo>" + codRetornoErro + "</Codigo><Mensagem>" + retornoErro + "</Mensagem><Correcao>" + descricaoErro + "</Correcao></MensagemRetorno>";
 							}
 						}
@@ -507,7 +507,7 @@ namespace plugins
 			proxy_webiss2_sinc.NfseWSService nfseService;
 			XmlNodeList CompNfse;
 			XmlNodeList MensagemRetorno;
-			XmlNode nodeCompNfse;
+			XmlNode nodeFilho;
 			XmlNodeList erro, erros;
 			int i;
 			string respPrefe = "";			
@@ -643,18 +643,18 @@ namespace plugins
 								
 								foreach (var objnode in item.ChildNodes)
 								{													
-									nodeCompNfse = (XmlNode)objnode;
-									if (nodeCompNfse.LocalName.Equals("ErroID"))
+									nodeFilho = (XmlNode)objnode;
+									if (nodeFilho.LocalName.Equals("ErroID"))
 									{
-										codigoErro = nodeCompNfse.InnerText;
+										codigoErro = nodeFilho.InnerText;
 									}
-									else if (nodeCompNfse.LocalName.Equals("ErroMensagem"))
+									else if (nodeFilho.LocalName.Equals("ErroMensagem"))
 									{
-										msgErro = nodeCompNfse.InnerText;
+										msgErro = nodeFilho.InnerText;
 									}
-									else if (nodeCompNfse.LocalName.Equals("ErroSolucao"))
+									else if (nodeFilho.LocalName.Equals("ErroSolucao"))
 									{
-										corrigirErro = nodeCompNfse.InnerText;
+										corrigirErro = nodeFilho.InnerText;
 									}
 								}
 
@@ -681,14 +681,14 @@ namespace plugins
 								// do not matter.
 								foreach (var objnode in item.ChildNodes)
 								{													
-									nodeCompNfse = (XmlNode)objnode;
-									if (nodeCompNfse.LocalName.Equals("Codigo"))
+									nodeFilho = (XmlNode)objnode;
+									if (nodeFilho.LocalName.Equals("Codigo"))
 									{
-										codigoErro = nodeCompNfse.InnerText;
+										codigoErro = nodeFilho.InnerText;
 									}
-									else if (nodeCompNfse.LocalName.Equals("Mensagem"))
+									else if (nodeFilho.LocalName.Equals("Mensagem"))
 									{
-										msgErro = nodeCompNfse.InnerText;
+										msgErro = nodeFilho.InnerText;
 									}
 								}
 								
@@ -950,13 +950,13 @@ namespace plugins
 						else
 						{
 							tcEndExt endDest = origDecServico.IBSCBS.dest.end.Item as tcEndExt;
-							nfse_webiss2_sinc_rtc.TCEnderExt endNacDest = new nfse_webiss2_sinc_rtc.TCEnderExt();
-							endNacDest.cPais = endDest.cPais;
-							endNacDest.cEndPost = endDest.cEndPost;
-							endNacDest.xCidade = endDest.xCidade;
-							endNacDest.xEstProvReg = endDest.xEstProvReg;
+							nfse_webiss2_sinc_rtc.TCEnderExt endExtDest = new nfse_webiss2_sinc_rtc.TCEnderExt();
+							endExtDest.cPais = endDest.cPais;
+							endExtDest.cEndPost = endDest.cEndPost;
+							endExtDest.xCidade = endDest.xCidade;
+							endExtDest.xEstProvReg = endDest.xEstProvReg;
 							
-							dest.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.IBSCBS.dest.end.Item = endNacDest;
+							dest.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.IBSCBS.dest.end.Item = endExtDest;
 						}
 						
 					}				
@@ -1533,13 +1533,13 @@ namespace plugins
 				
 				nfsetipos.tcCompNfse[] CompNfse = new nfsetipos.tcCompNfse[1];
 				CompNfse[0] = new nfsetipos.tcCompNfse();
-				nfse_webiss2_sinc_rtc.ConsultarNfseFaixaRespostaListaNfse origConsultarLote = (nfse_webiss2_sinc_rtc.ConsultarNfseFaixaRespostaListaNfse)orig.Item;
+				nfse_webiss2_sinc_rtc.ConsultarNfseFaixaRespostaListaNfse origConsultarFaixa = (nfse_webiss2_sinc_rtc.ConsultarNfseFaixaRespostaListaNfse)orig.Item;
 				
 				CompNfse[0].Nfse = new nfsetipos.tcNfse();
 				CompNfse[0].Nfse.versao = "2.00";
 				CompNfse[0].Nfse.InfNfse = new nfsetipos.tcInfNfse();
 				
-				nfse_webiss2_sinc_rtc.tcInfNfse nfseOrig = origConsultarLote.CompNfse[0].Nfse.InfNfse;
+				nfse_webiss2_sinc_rtc.tcInfNfse nfseOrig = origConsultarFaixa.CompNfse[0].Nfse.InfNfse;
 				nfsetipos.tcInfNfse nfseDest = CompNfse[0].Nfse.InfNfse;
 				ConverteNfse(nfseOrig, nfseDest);
 
