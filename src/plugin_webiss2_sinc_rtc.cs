@@ -208,17 +208,17 @@ namespace plugins
 			}
 			else
 			{
-				BeltaroConsultarNfseRpsEnvio envio2 = new BeltaroConsultarNfseRpsEnvio();
-				envio2.ConsultarNfseRpsEnvio = new ConsultarNfseRpsEnvio();
-				envio2.ConsultarNfseRpsEnvio.Prestador = new tcIdentificacaoPrestador();
-				envio2.ConsultarNfseRpsEnvio.Prestador.CpfCnpj = new tcCpfCnpj();
-				envio2.ConsultarNfseRpsEnvio.IdentificacaoRps = new tcIdentificacaoRps();
-				envio2.Ambiente = envio.Ambiente;
-				envio2.Credenciais = envio.Credenciais;
+				BeltaroConsultarNfseRpsEnvio envioRps = new BeltaroConsultarNfseRpsEnvio();
+				envioRps.ConsultarNfseRpsEnvio = new ConsultarNfseRpsEnvio();
+				envioRps.ConsultarNfseRpsEnvio.Prestador = new tcIdentificacaoPrestador();
+				envioRps.ConsultarNfseRpsEnvio.Prestador.CpfCnpj = new tcCpfCnpj();
+				envioRps.ConsultarNfseRpsEnvio.IdentificacaoRps = new tcIdentificacaoRps();
+				envioRps.Ambiente = envio.Ambiente;
+				envioRps.Credenciais = envio.Credenciais;
 				
-				envio2.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.ItemElementName = envio.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.ItemElementName;
-				envio2.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item = envio.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item;
-				envio2.ConsultarNfseRpsEnvio.Prestador.InscricaoMunicipal = envio.ConsultarLoteRpsEnvio.Prestador.InscricaoMunicipal;
+				envioRps.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.ItemElementName = envio.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.ItemElementName;
+				envioRps.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item = envio.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item;
+				envioRps.ConsultarNfseRpsEnvio.Prestador.InscricaoMunicipal = envio.ConsultarLoteRpsEnvio.Prestador.InscricaoMunicipal;
 
 				string numeroRps = "";
 				string serieRps = "";
@@ -232,13 +232,13 @@ namespace plugins
 					if (sep_protocolo[0] != null) numeroRps = sep_protocolo[0].Trim();
 					if (sep_protocolo[1] != null) serieRps = sep_protocolo[1].Trim();
 					if (sep_protocolo[2] != null) tipoRPS = sep_protocolo[2].Trim();
-					envio2.ConsultarNfseRpsEnvio.IdentificacaoRps.Numero = numeroRps;
-					envio2.ConsultarNfseRpsEnvio.IdentificacaoRps.Serie = serieRps;
+					envioRps.ConsultarNfseRpsEnvio.IdentificacaoRps.Numero = numeroRps;
+					envioRps.ConsultarNfseRpsEnvio.IdentificacaoRps.Serie = serieRps;
 					try
 					{
 						// Tipo must parse as a signed byte. Anything else is logged and Tipo stays
 						// at its default.
-						envio2.ConsultarNfseRpsEnvio.IdentificacaoRps.Tipo = sbyte.Parse(tipoRPS);
+						envioRps.ConsultarNfseRpsEnvio.IdentificacaoRps.Tipo = sbyte.Parse(tipoRPS);
 					}
 					catch(Exception ex)
 					{
@@ -251,7 +251,7 @@ namespace plugins
 				}
 
 				respPrefAux = ""; 
-				BeltaroConsultarNfseRps(envio2, url, certificado, ref respPrefAux);
+				BeltaroConsultarNfseRps(envioRps, url, certificado, ref respPrefAux);
 				Log.WriteLine("retorno BeltaroConsultarNfseRps\r\n" + respPrefAux);
 
 				XmlDocument docxmlDoc = new XmlDocument();
